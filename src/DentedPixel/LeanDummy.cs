@@ -1,0 +1,9 @@
+namespace DentedPixel
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    public class LeanDummy
+    {
+    }
+}

@@ -1,0 +1,50 @@
+using Cinemachine;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class Room : MonoBehaviour
+{
+    public bool currentRoom;
+    public bool initial;
+
+    [SerializeField]
+    public GameObject virtualCamera;
+    [SerializeField]
+    public BoxCollider2D boxCollider;
+
+    /// <summary>
+    /// Static list shared by all rooms; it is not cleared when a scene reloads.
+    /// </summary>
+    private static List<Room> rooms = new List<Room>();
+
+    private void Start()
+    {        
+        rooms.Add(this);
+        virtualCamera.GetComponent<CinemachineVirtualCamera>().enabled = initial;
+        currentRoom = initial;
+    }
+
+    private static void DisableAllRooms()
+    {
+        foreach (Room room in rooms)
+        {
+            room.virtualCamera.GetComponent<CinemachineVirtualCamera>().enabled = false;
+            room.currentRoom = false;
+        }
+    }
+
+    public void SetActive(PlayerController player)
+    {
+        // Re-entering the active room every step does nothing, so respawn is set only on first
+        // entry.
+        if (currentRoom) 
+            return;
+
+        DisableAllRooms();
+
+        currentRoom = true;
+        virtualCamera.GetComponent<CinemachineVirtualCamera>().enabled = true;
+        // The respawn becomes wherever the player stood on first touching the room trigger.
+        player.ResetRespawn();
+    }
+}
