@@ -25,6 +25,23 @@ public class Tail : MonoBehaviour
 
     void Create()
     {
+        // Destroying the first link takes the rest, each a child of the one before.
+        if (links != null && links.Length > 0 && links[0] != null)
+            Destroy(links[0].gameObject);
+
+        links = new Transform[count];
+        forwards = new Vector3[count];
+        velocities = new Vector3[count];
+        var parent = transform;
+        for (var i = 0; i < count; ++i)
+        {
+            links[i] = new GameObject("Link " + i).transform;
+            links[i].position = parent.position - parent.forward;
+            links[i].rotation = parent.rotation;
+            links[i].parent = parent;
+            forwards[i] = links[i].forward;
+            parent = links[i];
+        }
     }
 
     void Update()

@@ -19,6 +19,16 @@ public class GameTests
         Assert.Equal("0 / 9", Shown(output, "hud")[0]);
     }
 
+    [Fact]
+    public void TheTailsLinksTurnAfterTheFishTheLastLagging()
+    {
+        var tails = Shown(Play("wait 0.5; show; move 1 0; wait 1.8; show"), "tail");
+        Assert.All(tails, t => Assert.StartsWith("4 links", t));
+        Assert.True(Vector(tails[0], "first forward").x < -0.3f);
+        Assert.True(Vector(tails[1], "first forward").x > 0.3f);
+        Assert.True(Vector(tails[1], "last forward").x < Vector(tails[1], "first forward").x);
+    }
+
     private static string Play(string commands, bool mainMenu = false)
     {
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
