@@ -83,12 +83,13 @@ namespace UnityEngine
         {
             var hit = new RaycastHit2D();
             float nearest = float.MaxValue;
+            var step = direction.normalized;
             foreach (var collider in Engine.Live<Collider2D>().Where(c => (layerMask >> c.gameObject.layer & 1) != 0))
             {
                 float travelled = 0;
-                for (int step = 0; step < 100 && travelled <= distance && travelled < nearest; step++)
+                for (int steps = 0; steps < 100 && travelled <= distance && travelled < nearest; steps++)
                 {
-                    float gap = collider.Surface(origin + direction.normalized * travelled, out _, out _);
+                    float gap = collider.Surface(origin + step * travelled, out _, out _);
                     if (gap < 1e-4f)
                     {
                         nearest = travelled;
