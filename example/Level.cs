@@ -38,6 +38,7 @@ public class Level
         Set(tailObject.AddComponent<ProcedualTail>(), ("length", 6), ("line", tailLine), ("targetDir", tailTarget.transform),
             ("targetDistance", -0.15f), ("smoothSpeedMax", 0.05f), ("smoothSpeedMin", 0.02f), ("maxVel", 1f), ("sinIntensity", 0.02f));
         player = fish.AddComponent<PlayerController>();
+        // dashMaxDuration is 0.31, not 0.3, so a held dash's count of 0.02 s steps doesn't hang on rounding.
         Set(player, ("collisionCollider2D", body), ("triggerCollider2D", trigger),
             ("sprite1", Sprite("Head", fish)), ("sprite2", Sprite("Body", fish)), ("sprite3", Sprite("Fin", fish)), ("line", tailLine),
             ("HeadMaterial", head), ("TailMaterial", new Material("Tail")),
@@ -47,7 +48,6 @@ public class Level
             ("airRessistance", new Vector3(0.5f, 0.1f)), ("dashMaxVelocity", 0.3f), ("dashStopTime", 0.05f),
             ("dashMinDuration", 0.1f), ("dashMaxDuration", 0.31f), ("dashCooldown", 0.5f), ("dashDiagonalBoost", 1.2f),
             ("dashRaycastIniDistance", 0.5f), ("dashRaycastDistance", 0.5f));
-        // dashMaxDuration is 0.31, not 0.3, so a held dash's count of 0.02 s steps doesn't hang on rounding.
         layout.AppendLine("Player (0, -2), radius 0.5");
 
         beers.Add(Circle("Beer", 4, -2, "Pickable"));
@@ -104,7 +104,7 @@ public class Level
             .AppendLine(tailLine.positionCount == 0 ? "procedural tail: not drawn yet" : $"procedural tail: first {tailLine.GetPosition(0)} last {tailLine.GetPosition(tailLine.positionCount - 1)} target {tailTarget.transform.position}")
             .AppendLine($"tail: {links.Length} links" + (links.Length > 0 ? $", first forward {links[0].forward} last forward {links[^1].forward}" : ""));
         for (int i = 0; i < music.transform.childCount; i++)
-            if (music.transform.GetChild(i).gameObject.GetComponent<AudioSource>() is AudioSource source && source != null)
+            if (music.transform.GetChild(i).gameObject.GetComponent<AudioSource>() is AudioSource source)
                 show.AppendLine($"music: {source.clip?.name ?? "-"} volume {source.volume} loop {source.loop}");
         return show.ToString();
     }
