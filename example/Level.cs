@@ -89,7 +89,7 @@ public class Level
         var menu = ui.mainMenu.active ? "main" : ui.pauseMenu.active ? "pause" : ui.endMenu.active ? "end" : "none";
         var cinematic = ui.cinematicPannel;
         var dialogue = cinematic.dialogueText;
-        var links = tail.links ?? new Transform[0];
+        var links = tail.links;
         var text = dialogue.enabled ? dialogue.text.Substring(0, System.Math.Min(dialogue.maxVisibleCharacters, dialogue.text.Length)) : "";
         var show = new StringBuilder()
             .AppendLine($"player: {fish.position} angle {Mathf.Atan2(fish.right.y, fish.right.x) * Mathf.Rad2Deg:0} mirrored {player.sprite1.flipY}")
@@ -101,8 +101,8 @@ public class Level
             .AppendLine($"room: {rooms.FirstOrDefault(r => r.currentRoom)?.gameObject.name}, cameras {string.Join(", ", rooms.Select(r => r.gameObject.name + " " + On(r.virtualCamera.GetComponent<CinemachineVirtualCamera>().enabled)))}")
             .AppendLine($"camera: {mainCamera.transform.position}")
             .AppendLine($"background: {background.transform.position}")
-            .AppendLine(tailLine.positionCount == 0 ? "procedural tail: not drawn yet" : $"procedural tail: first {tailLine.GetPosition(0)} last {tailLine.GetPosition(tailLine.positionCount - 1)} target {tailTarget.transform.position}")
-            .AppendLine($"tail: {links.Length} links" + (links.Length > 0 ? $", first forward {links[0].forward} last forward {links[^1].forward}" : ""));
+            .AppendLine($"procedural tail: first {tailLine.GetPosition(0)} last {tailLine.GetPosition(tailLine.positionCount - 1)} target {tailTarget.transform.position}")
+            .AppendLine($"tail: {links.Length} links, first forward {links[0].forward} last forward {links[^1].forward}");
         for (int i = 0; i < music.transform.childCount; i++)
             if (music.transform.GetChild(i).gameObject.GetComponent<AudioSource>() is AudioSource source)
                 show.AppendLine($"music: {source.clip?.name ?? "-"} volume {source.volume} loop {source.loop}");
