@@ -51,8 +51,9 @@ public class GameTests
     {
         var output = Play("move 0 1; action down; wait 0.45; action up; show; action down; wait 0.1; action up; show; action down; wait 0.1; action up; show; move 0 0; wait 2; show");
         Assert.Equal(new[] { "1", "0", "0", "1" }, Shown(output, "air dash").Select(s => s.Split(' ')[1]));
-        Assert.True(Positions(output, "player")[0].y > 0.5f);
-        Assert.True(Positions(output, "player")[3].y < 0.5f);
+        var at = Positions(output, "player");
+        Assert.True(at[0].y > 0.5f);
+        Assert.True(at[3].y < 0.5f);
         Assert.Equal(1, Count(output, "sound: DashOutofWater "));
     }
 
