@@ -44,7 +44,7 @@ public class Level
             ("HeadMaterial", head), ("TailMaterial", new Material("Tail")),
             ("splashPrefab", Prefab("Splash")), ("dashWaterPrefab", Prefab("Dash bubbles")), ("dashAirPrefab", Prefab("Dash wind")),
             ("maxVelocity", 0.1f), ("minVelocity", 0.001f), ("inputAcceleration", 50f), ("inputAirAcceleration", 1f),
-            ("maxGravityVelocity", 0.3f), ("gravity", new Vector3(0, -50)), ("watterRessistance", 1f), ("watterFloat", 5f),
+            ("maxGravityVelocity", 0.25f), ("gravity", new Vector3(0, -50)), ("watterRessistance", 1f), ("watterFloat", 5f),
             ("airRessistance", new Vector3(0.5f, 0.1f)), ("dashMaxVelocity", 0.3f), ("dashStopTime", 0.05f),
             ("dashMinDuration", 0.1f), ("dashMaxDuration", 0.31f), ("dashCooldown", 0.5f), ("dashDiagonalBoost", 1.2f),
             ("dashRaycastIniDistance", 0.5f), ("dashRaycastDistance", 0.5f));

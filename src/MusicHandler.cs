@@ -80,8 +80,9 @@ public class MusicHandler : MonoBehaviour
             CreateAudioMusicSource(track, volume);
         }
 
-        // Destroy previous track
-        Destroy(audioAux, 1f);
+        // Destroy previous track; the fade targets audioAux until it ends, 1 s after it began
+        if (audioAux != null) { Destroy(audioAux.gameObject, 1f); }
+        await Task.Delay(500);
         audioAux = null;
     }
 
@@ -154,7 +155,7 @@ public class MusicHandler : MonoBehaviour
             GameObject audioObject = new GameObject { transform = { parent = singuelton.gameObject.transform } };
             AudioSource audio = audioObject.AddComponent<AudioSource>();
             audio.loop = true;
-            audio.volume = singuelton.maxVolumeSound;
+            audio.volume = volume > 0 ? volume : singuelton.maxVolumeSound;
             audio.clip = music;
             audio.Play();
 

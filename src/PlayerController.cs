@@ -307,9 +307,9 @@ public class PlayerController : MonoBehaviour
             // Input accelerates horizontally only; gravity is scaled by fixedDeltaTime here and
             // again below, like the water acceleration.
             acceleration = new Vector3(InputMovement().x, 0) * inputAirAcceleration + gravity * Time.fixedDeltaTime;
-            // Stops adding any vertical acceleration once |motion.y| passes the cap, so falling
-            // speed stops growing.
-            if(Mathf.Abs(motion.y) > Mathf.Abs(maxGravityVelocity))
+            // Stops adding any vertical acceleration once falling faster than the cap, so falling
+            // speed stops growing; rising faster than it, gravity still slows the player.
+            if(motion.y < -Mathf.Abs(maxGravityVelocity))
             {
                 acceleration = new Vector3(acceleration.x, 0);
             }
@@ -351,11 +351,12 @@ public class PlayerController : MonoBehaviour
         ).AddTransition("airDash").AddTransition("isInWatter").AddTransition("checkDead");
         stateMachine.CreateState("die", () =>
         {
-            // Fixed 0.2 s death pause before moving to respawnPosition; returning to "watter"
-            // re-arms the air dash.
+            // Fixed 0.2 s death pause before moving to respawnPosition at rest; returning to
+            // "watter" re-arms the air dash.
             if(Time.timeSinceLevelLoad - timeSinceChange > 0.2)
             {
                 transform.position = respawnPosition;
+                motion = Vector3.zero;
                 isDead = false;
                 return "watter";
             }
@@ -451,6 +452,8 @@ public class PlayerController : MonoBehaviour
     private void Pick(GameObject pickable)
     {
         MusicHandler.PlaySoundEffect("Beer", false, 1f);
+        // Destroy waits for the frame's end; inactive, the pickable leaves the next steps' queries.
+        pickable.active = false;
         Destroy(pickable);
         UIHandler.GetHandler().AddBeer();
         // Counts picks locally; the shown HUD count is kept separately by UIHandler.
@@ -476,6 +479,11 @@ public class PlayerController : MonoBehaviour
             sprite3.flipY = false;
             line.textureScale = new Vector3(1, -1);
         }
+    }
+
+    private void OnDestroy()
+    {
+        input.Disable();
     }
 
     private void EnterRoom(Room room)
@@ -515,6 +523,7 @@ public class PlayerController : MonoBehaviour
         // ending.
         input.Disable();
         MusicHandler.PlaySoundEffect("Beer", false, 1f);
+        pickable.active = false;
         Destroy(pickable);
         // Task.Delay counts real time, unaffected by Time.timeScale.
         await Task.Delay(100);

@@ -13,7 +13,7 @@ public class Room : MonoBehaviour
     public BoxCollider2D boxCollider;
 
     /// <summary>
-    /// Static list shared by all rooms; it is not cleared when a scene reloads.
+    /// Static list shared by all rooms; each room leaves it when destroyed, as on a scene reload.
     /// </summary>
     private static List<Room> rooms = new List<Room>();
 
@@ -22,6 +22,11 @@ public class Room : MonoBehaviour
         rooms.Add(this);
         virtualCamera.GetComponent<CinemachineVirtualCamera>().enabled = initial;
         currentRoom = initial;
+    }
+
+    private void OnDestroy()
+    {
+        rooms.Remove(this);
     }
 
     private static void DisableAllRooms()

@@ -90,7 +90,7 @@ public class UIHandler : MonoBehaviour
     {
         // Escape while paused closes only the pause menu; in the main menu, cinematic or ending it
         // does nothing.
-        if (Time.timeScale == 0)
+        if (Time.timeScale == 0 || endMenu.active)
         {
             if(pauseMenu.active)
             {
@@ -115,8 +115,7 @@ public class UIHandler : MonoBehaviour
 
     public async void EndMenu()
     {
-        // The ending runs in slow motion and sets timeScale, so Escape can still open pause over
-        // it.
+        // The ending runs in slow motion, not paused, so PauseMenu checks endMenu to ignore Escape.
         Time.timeScale = 0.3f;
         endMenu.active = true;
         selectedOptionSource = new TaskCompletionSource<UIActions>();
@@ -129,6 +128,11 @@ public class UIHandler : MonoBehaviour
 
         endMenu.active = false;
         Time.timeScale = 1;
+    }
+
+    private void OnDestroy()
+    {
+        input?.Disable();
     }
 
     public void ExitGame()

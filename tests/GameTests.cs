@@ -34,6 +34,10 @@ public class GameTests
         int above = heights.FindIndex(y => y > 0.5f);
         Assert.True(above >= 0, "the fish never left the water");
         Assert.Contains(heights.Skip(above), y => y < 0.5f);
+
+        // Dashed out faster than the falling cap, the fish still slows and falls.
+        var dashed = Positions(Play("move 0 1; action down; wait 0.45; action up; move 0 0; wait 0.3; show; wait 0.3; show"), "player");
+        Assert.True(dashed[1].y < dashed[0].y);
     }
 
     [Fact]
@@ -74,6 +78,11 @@ public class GameTests
         var at = Positions(output, "player")[0];
         Assert.InRange(at.x, 10, 11);
         Assert.True(at.y > -6);
+
+        // Dashed into it and let go, the fish comes back at rest and only floats up.
+        output = Play("move 1 0; wait 3.2; move 0 -1; move 0 0; action down; wait 0.6; action up; wait 1; show");
+        Assert.Equal(1, Count(output, "sound: Death "));
+        Assert.True(Positions(output, "player")[0].y > -2);
     }
 
     [Fact]
@@ -98,8 +107,9 @@ public class GameTests
     [Fact]
     public void TheCaviarOpensTheEndMenuInSlowMotionAndStopsTheFish()
     {
-        var output = Play("move 1 0; wait 6.5; show; move -1 0; wait 0.5; show; wait 0.5; show; click continue; wait 0.2; show");
-        Assert.Equal(new[] { "end time scale 0.3", "end time scale 0.3", "end time scale 0.3", "none time scale 1" }, Shown(output, "menu"));
+        var output = Play("move 1 0; wait 6.5; show; move -1 0; wait 0.5; show; wait 0.5; show; escape; show; click continue; wait 0.2; show");
+        // Escape does not open the pause menu over the ending.
+        Assert.Equal(new[] { "end time scale 0.3", "end time scale 0.3", "end time scale 0.3", "end time scale 0.3", "none time scale 1" }, Shown(output, "menu"));
         var at = Positions(output, "player");
         Assert.True(at[1].x > 23);
         Assert.Equal(at[1].x, at[2].x);

@@ -55,8 +55,6 @@ namespace UnityEngine
             {
                 Time.timeSinceLevelLoad = ++fixedSteps * Time.fixedDeltaTime;
                 SendAll("FixedUpdate");
-                // Flushed after each step too, so a destroyed object leaves the next step's queries.
-                FlushDestroys();
             }
             Time.timeSinceLevelLoad = (float)gameTime;
             Time.deltaTime = (float)delta;
