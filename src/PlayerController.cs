@@ -104,7 +104,7 @@ public class PlayerController : MonoBehaviour
         input = new InputActions();
         // Keeps only the last performed Move value, so it holds the last non-neutral direction the
         // dash uses, not the live stick.
-        input.Player.Move.performed += ctx => {lastDirectionPressed = (Vector3) ctx.ReadValue<Vector2>();};
+        input.Player.Move.performed += ctx => {lastDirectionPressed = ctx.ReadValue<Vector2>();};
         // Set on press and cleared on release; the dash transitions also clear it so one press
         // starts at most one dash.
         input.Player.Action.performed += ctx => {action = true;};
